@@ -27,8 +27,11 @@ def answer(db, kind, payload):
         for row in cursor:
             out += b'\xd1'
             for value in row:
-                data = b'' if value is None else str(value).encode('utf-16le')
-                out += b'\xff\xff' if value is None else struct.pack('<H', len(data)) + data
+                if value is None:
+                    out += b'\xff\xff'
+                else:
+                    data = str(value).encode('utf-16le')
+                    out += struct.pack('<H', len(data)) + data
             count += 1
         return out + done(0x10, count)
     except sqlite3.Error as error:
