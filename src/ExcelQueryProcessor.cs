@@ -69,17 +69,28 @@ namespace Elrolio.SQLExcelMail
 						// Create a new mail object, set the properties and send
 						// the email with the report object generated previously
 						SpreadSheetMailer mailer= new SpreadSheetMailer(emailAddress,MailBody,exportFile) ;
-						mailer.SendEMail() ;
-
-						// Safety Cleanup - Delete file as soon as possible.
-						System.IO.File.Delete(exportFile) ;
+						try
+						{
+							mailer.SendEMail() ;
+						}
+						finally
+						{
+							// Safety Cleanup - Delete file as soon as possible.
+							System.IO.File.Delete(exportFile) ;
+						}
 					}
 				}
 				catch(Exception Ex)
 				{
 					string MailBody= Ex.Message + Ex.StackTrace + DateTime.Now.ToString() ;
 					SpreadSheetMailer mailer= new SpreadSheetMailer(emailAddress,MailBody,"") ;
-					mailer.SendEMail() ;
+					try
+					{
+						mailer.SendEMail() ;
+					}
+					catch(Exception)
+					{
+					}
 				}
 			}
 		}
@@ -88,7 +99,7 @@ namespace Elrolio.SQLExcelMail
 		private bool ValidEmail(string EmailAddress)
 		{
 			Regex Emailexp= new Regex(@"^[\w-]+(?:\.[\w-]+)*@(?:[\w-]+\.)+[a-zA-Z]{2,7}$") ;
-			Match Emailmatch= Emailexp.Match(EmailAddress) ;
+			Match Emailmatch= Emailexp.Match(EmailAddress ?? "") ;
 
 			if (Emailmatch.Success)
 			{
@@ -102,7 +113,7 @@ namespace Elrolio.SQLExcelMail
 			SqlConnection conn= new SqlConnection(ConnectString) ;
 			try
 			{
-				if (conn.ConnectionTimeout!=0 || conn.ConnectionTimeout>60)
+				if (conn.ConnectionTimeout!=0 && conn.ConnectionTimeout<=60)
 				{
 					conn.Open() ;
 					return conn ;

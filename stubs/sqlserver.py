@@ -1,5 +1,5 @@
-# Stand-in for SQL Server: speaks the part of TDS that SqlClient uses to log in and run a batch,
-# on 127.0.0.1:PORT, and hands each batch to SQLite on DBFILE.  Usage: python3 sqlserver.py PORT DBFILE
+# Stand-in for SQL Server: speaks the TDS that SqlClient uses to log in and run a batch, on
+# 127.0.0.1:PORT, and runs each batch on SQLite in DBFILE. Usage: python3 sqlserver.py PORT DBFILE
 import socketserver, sqlite3, struct, sys
 
 def b_varchar(text):
@@ -67,5 +67,4 @@ class Connection(socketserver.BaseRequestHandler):
             db.close()
 
 socketserver.ThreadingTCPServer.allow_reuse_address = True
-socketserver.ThreadingTCPServer.daemon_threads = True
 socketserver.ThreadingTCPServer(('127.0.0.1', int(sys.argv[1])), Connection).serve_forever()
