@@ -45,7 +45,7 @@ namespace Elrolio.SQLExcelMail
 		public void SendQueryResultsAsSpreadSheet(string ConnectString, string SQLQuery, string EmailAddress)
 		{
 			ExcelQueryProcessor excelProcessor= new ExcelQueryProcessor(ConnectString, SQLQuery, EmailAddress) ;
-			ThreadPool.QueueUserWorkItem(new WaitCallback(ProcessRequest), (Object)excelProcessor);
+			ThreadPool.QueueUserWorkItem(new WaitCallback(ProcessRequest), excelProcessor);
 		}
 
 		private void ProcessRequest(Object stateInfo)
